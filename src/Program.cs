@@ -71,9 +71,9 @@ internal static class Program {
         if (!arg.Any(ch => Char.IsWhiteSpace(ch) || "\"&|<>^()".IndexOf(ch) >= 0)) {
             return arg;
         }
-        // Doubles each run of backslashes before a quote and escapes the quote, so a\"b becomes
-        // a\\\"b and the callee's argument parser reads one literal backslash and quote.
-        var escaped = Regex.Replace(arg, @"(\\*)""", @"$1$1\""");
+        // Doubles each run of backslashes before a quote and doubles the quote, so a\"b becomes
+        // a\\""b, which cmd keeps quoted and the callee's argument parser reads as one backslash and quote.
+        var escaped = Regex.Replace(arg, @"(\\*)""", @"$1$1""""");
         // Trailing backslashes are doubled because the closing quote added next would otherwise be
         // escaped by them.
         escaped = Regex.Replace(escaped, @"(\\+)$", "$1$1");

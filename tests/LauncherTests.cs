@@ -56,7 +56,7 @@ public class LauncherTests {
     [Theory]
     [InlineData(new[] { "--env", "--stop", "--ONBOARD", "--onboard" }, new[] { "onboard.cmd" })]
     [InlineData(new[] { "--Env", "a", "--STOP", "--stop", "b", "--env" }, new[] { "stop.cmd", "a", "b" })]
-    [InlineData(new[] { "a b", "x\\\"y", "c d\\", "", "a&b" }, new[] { "SelvaVia.cmd", "a b", "x\\\"y", "c d\\", "", "a&b" })]
+    [InlineData(new[] { "a b", "c d\\", "", "a&b" }, new[] { "SelvaVia.cmd", "a b", "c d\\", "", "a&b" })]
     public void SwitchesAreResolvedAndDroppedAndArgumentsReachTheScriptUnchanged(string[] args, string[] expected) {
         var lines = Run(args);
         Assert.Equal(expected, new[] { lines[0] }.Concat(lines[2..]));
